@@ -428,7 +428,7 @@ public class FacebookManager : MonoBehaviour
 			} else if (Game.currentPlantform == CurrentPlantform.Ios) {
 				// CaptureScreenshot writes the file asynchronously, so reading it right after can
 				// fail or pick up an older file.
-				ScreenCapture.CaptureScreenshot ("Screenshot");
+				ScreenCapture.CaptureScreenshot ("Screenshot.png");
 				string path = Path.Combine (Application.persistentDataPath, "Screenshot.png");
 				byte[] bytes= File.ReadAllBytes(path);
 				Texture2D screenShot = new Texture2D (Screen.width, Screen.height, TextureFormat.RGB24, false);

@@ -41,8 +41,10 @@ public class IOSManager : MonoBehaviour {
 		}
 	}
 	public void ShowDialogWithOkayButton(string title, string message, string buttonText, DialogCallback callback){
+		DialogBox.Show(title, message, buttonText, callback);
 	}
 	public void ShowDialogWithYesNoButton(string title, string message, string yesText, string noText, DialogCallback callback){
+		DialogBox.Show(title, message, yesText, noText, callback);
 	}
 
 	public void ShowRateUs(){
@@ -50,12 +52,26 @@ public class IOSManager : MonoBehaviour {
 	}
 
 	private void ShowRateUs(string appID){
+		ShowDialogWithYesNoButton("Rate us", "Enjoying the game? Please take a moment to rate us.", "Rate now", "Later", (rateNow) => {
+			if (rateNow) {
+				PreferenceManager.didRate = true;
+				Application.OpenURL(appID);
+			}
+		});
 	}
 	private float GetiOSVersion(){
-		return 0;
+		string[] version = UnityEngine.iOS.Device.systemVersion.Split('.');
+		return float.Parse(version[0] + "." + (version.Length > 1 ? version[1] : "0"), System.Globalization.CultureInfo.InvariantCulture);
 	}
 	private void SetLocalNotification(){
+		UnityEngine.iOS.LocalNotification notification = new UnityEngine.iOS.LocalNotification();
+		notification.fireDate = System.DateTime.Now.AddDays(1);
+		notification.alertBody = localNotificationMessage;
+		UnityEngine.iOS.NotificationServices.ScheduleLocalNotification(notification);
 	}
 	private void ResetNotifications(){
+		Debug.Log("iOS " + GetiOSVersion() + ": scheduling the reminder");
+		UnityEngine.iOS.NotificationServices.CancelAllLocalNotifications();
+		SetLocalNotification();
 	}
 }

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Where each card of a layout goes: one position for each card, in order.
+/// </summary>
+public class CardsGridPosition : MonoBehaviour
+{
+    public Transform[] positions;
+}
