@@ -1,106 +1,33 @@
-// Stand-in for the PlayFab client SDK: a plain sign-in service and game back end that keeps accounts in memory. Not the SDK.
+// Stand-in for the PlayFab client SDK: a plain sign-in service and game back end that keeps accounts
+// in memory, seeded with a few other players from accounts.json. Answers arrive on a later frame.
+// Not the SDK.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
+using System.Text.Json.Serialization;
 using PlayFab.ClientModels;
 using UnityEngine;
 
 namespace PlayFab.ClientModels
 {
     public enum UserDataPermission { Private, Public }
-
-    public class UserDataRecord
-    {
-        public string Value;
-        public UserDataPermission? Permission;
-    }
-
-    public class LoginWithCustomIDRequest
-    {
-        public string CustomId;
-        public bool CreateAccount;
-    }
-
-    public class LoginWithFacebookRequest
-    {
-        public string AccessToken;
-        public bool CreateAccount;
-    }
-
-    public class LoginResult
-    {
-        public string PlayFabId;
-        public bool NewlyCreated;
-        public string SessionTicket;
-    }
-
-    public class LinkFacebookAccountRequest
-    {
-        public string AccessToken;
-    }
-
-    public class LinkFacebookAccountResult
-    {
-    }
-
-    public class GetUserDataRequest
-    {
-        public string PlayFabId;
-        public List<string> Keys;
-    }
-
-    public class GetUserDataResult
-    {
-        public Dictionary<string, UserDataRecord> Data;
-    }
-
-    public class UpdateUserDataRequest
-    {
-        public Dictionary<string, string> Data;
-        public UserDataPermission? Permission;
-    }
-
-    public class UpdateUserDataResult
-    {
-    }
-
-    public class UpdateUserTitleDisplayNameRequest
-    {
-        public string DisplayName;
-    }
-
-    public class UpdateUserTitleDisplayNameResult
-    {
-        public string DisplayName;
-    }
-
-    public class GetAccountInfoRequest
-    {
-        public string PlayFabId;
-    }
-
-    public class GetAccountInfoResult
-    {
-        public UserAccountInfo AccountInfo;
-    }
-
-    public class UserAccountInfo
-    {
-        public string PlayFabId;
-        public UserTitleInfo TitleInfo;
-        public UserFacebookInfo FacebookInfo;
-    }
-
-    public class UserTitleInfo
-    {
-        public string DisplayName;
-    }
-
-    public class UserFacebookInfo
-    {
-        public string FacebookId;
-    }
+    public class UserDataRecord { public string Value; public UserDataPermission? Permission; }
+    public class LoginWithCustomIDRequest { public string CustomId; public bool CreateAccount; }
+    public class LoginWithFacebookRequest { public string AccessToken; public bool CreateAccount; }
+    public class LoginResult { public string PlayFabId; public bool NewlyCreated; }
+    public class LinkFacebookAccountRequest { public string AccessToken; }
+    public class LinkFacebookAccountResult { }
+    public class GetUserDataRequest { public string PlayFabId; public List<string> Keys; }
+    public class GetUserDataResult { public Dictionary<string, UserDataRecord> Data; }
+    public class UpdateUserDataRequest { public Dictionary<string, string> Data; public UserDataPermission? Permission; }
+    public class UpdateUserDataResult { }
+    public class UpdateUserTitleDisplayNameRequest { public string DisplayName; }
+    public class UpdateUserTitleDisplayNameResult { public string DisplayName; }
+    public class GetAccountInfoRequest { public string PlayFabId; }
+    public class GetAccountInfoResult { public UserAccountInfo AccountInfo; }
+    public class UserAccountInfo { public string PlayFabId; public UserTitleInfo TitleInfo; }
+    public class UserTitleInfo { public string DisplayName; }
 }
 
 namespace PlayFab
@@ -108,250 +35,124 @@ namespace PlayFab
     public class PlayFabError
     {
         public string ErrorMessage;
-
-        public string GenerateErrorReport()
-        {
-            return ErrorMessage;
-        }
+        public string GenerateErrorReport() { return ErrorMessage; }
     }
 
     public static class PlayFabClientAPI
     {
-        const string NotLoggedIn = "Must be logged in to call this method";
-
         class Account
         {
-            public string PlayFabId;
-            public string CustomId;
-            public string FacebookToken;
-            public string DisplayName;
-            public string FacebookId;
+            public string PlayFabId, CustomId, FacebookToken, DisplayName;
             public Dictionary<string, UserDataRecord> Data = new Dictionary<string, UserDataRecord>();
         }
 
-        static List<Account> accounts = new List<Account>();
+        class Seed { public List<Account> accounts; }
+
+        const string NOT_LOGGED_IN = "Must be logged in to call this method";
+        static List<Account> accounts;
         static Account current;
-        static System.Random random = new System.Random();
 
-        static PlayFabClientAPI()
-        {
-            Reset();
-        }
+        static PlayFabClientAPI() { Reset(); }
 
+        /// <summary>Only the seeded accounts again, and nobody logged in.</summary>
         public static void Reset()
         {
-            accounts.Clear();
+            JsonSerializerOptions options = new JsonSerializerOptions { IncludeFields = true, Converters = { new JsonStringEnumConverter() } };
+            accounts = JsonSerializer.Deserialize<Seed>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayFab", "accounts.json")), options).accounts;
             current = null;
-            string path = Path.Combine(AppContext.BaseDirectory, "PlayFab", "accounts.json");
-            using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(path)))
-            {
-                foreach (JsonElement a in doc.RootElement.GetProperty("accounts").EnumerateArray())
-                {
-                    Account account = new Account();
-                    account.PlayFabId = a.GetProperty("PlayFabId").GetString();
-                    JsonElement e;
-                    if (a.TryGetProperty("DisplayName", out e))
-                        account.DisplayName = e.GetString();
-                    if (a.TryGetProperty("FacebookId", out e))
-                        account.FacebookId = e.GetString();
-                    if (a.TryGetProperty("Data", out e))
-                    {
-                        foreach (JsonProperty p in e.EnumerateObject())
-                        {
-                            UserDataRecord record = new UserDataRecord();
-                            record.Value = p.Value.GetProperty("Value").GetString();
-                            record.Permission = Enum.Parse<UserDataPermission>(p.Value.GetProperty("Permission").GetString());
-                            account.Data[p.Name] = record;
-                        }
-                    }
-                    accounts.Add(account);
-                }
-            }
         }
 
         public static void LoginWithCustomID(LoginWithCustomIDRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Account account = accounts.Find(a => a.CustomId != null && a.CustomId == request.CustomId);
-            Login("LoginWithCustomID", account, request.CreateAccount, a => a.CustomId = request.CustomId, resultCallback, errorCallback);
+            Login("LoginWithCustomID", a => a.CustomId == request.CustomId, a => a.CustomId = request.CustomId, request.CreateAccount, resultCallback, errorCallback);
         }
 
         public static void LoginWithFacebook(LoginWithFacebookRequest request, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (string.IsNullOrEmpty(request.AccessToken))
-            {
-                Fail("LoginWithFacebook", "AccessToken is empty", errorCallback);
-                return;
-            }
-            Account account = accounts.Find(a => a.FacebookToken == request.AccessToken);
-            Login("LoginWithFacebook", account, request.CreateAccount, a => a.FacebookToken = request.AccessToken, resultCallback, errorCallback);
+            Login("LoginWithFacebook", a => a.FacebookToken == request.AccessToken, a => a.FacebookToken = request.AccessToken, request.CreateAccount, resultCallback, errorCallback);
         }
 
-        static void Login(string api, Account account, bool createAccount, Action<Account> setKey, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
+        static void Login(string api, Predicate<Account> match, Action<Account> setKey, bool createAccount, Action<LoginResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            bool created = false;
-            if (account == null)
+            Account account = accounts.Find(a => (a.CustomId ?? a.FacebookToken) != null && match(a));
+            bool created = account == null && createAccount;
+            if (created)
             {
-                if (!createAccount)
-                {
-                    Fail(api, "User not found", errorCallback);
-                    return;
-                }
-                account = new Account();
-                account.PlayFabId = NewHex(8);
+                account = new Account { PlayFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant() };
                 setKey(account);
                 accounts.Add(account);
-                created = true;
             }
-            current = account;
-            LoginResult result = new LoginResult();
-            result.PlayFabId = account.PlayFabId;
-            result.NewlyCreated = created;
-            result.SessionTicket = account.PlayFabId + "-" + NewHex(8);
-            Ok(api, account.PlayFabId, result, resultCallback);
+            if (account != null)
+                current = account;
+            Answer(api, account == null ? "User not found" : null, () => resultCallback(new LoginResult { PlayFabId = account.PlayFabId, NewlyCreated = created }), errorCallback);
         }
 
         public static void LinkFacebookAccount(LinkFacebookAccountRequest request, Action<LinkFacebookAccountResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (current == null)
-            {
-                Fail("LinkFacebookAccount", NotLoggedIn, errorCallback);
-                return;
-            }
-            Account owner = accounts.Find(a => a.FacebookToken == request.AccessToken);
-            if (owner != null && owner != current)
-            {
-                Fail("LinkFacebookAccount", "LinkedAccountAlreadyClaimed", errorCallback);
-                return;
-            }
-            current.FacebookToken = request.AccessToken;
-            Ok("LinkFacebookAccount", current.PlayFabId, new LinkFacebookAccountResult(), resultCallback);
+            string error = current == null ? NOT_LOGGED_IN
+                : accounts.Exists(a => a.FacebookToken == request.AccessToken && a != current) ? "LinkedAccountAlreadyClaimed" : null;
+            if (error == null)
+                current.FacebookToken = request.AccessToken;
+            Answer("LinkFacebookAccount", error, () => resultCallback(new LinkFacebookAccountResult()), errorCallback);
         }
 
+        /// <summary>All of the player's own records; of another player, only the public ones.</summary>
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (current == null)
-            {
-                Fail("GetUserData", NotLoggedIn, errorCallback);
-                return;
-            }
             Account account = Find(request.PlayFabId);
-            if (account == null)
-            {
-                Fail("GetUserData", "Account not found", errorCallback);
-                return;
-            }
-            GetUserDataResult result = new GetUserDataResult();
-            result.Data = new Dictionary<string, UserDataRecord>();
-            foreach (KeyValuePair<string, UserDataRecord> pair in account.Data)
-            {
-                if (account != current && pair.Value.Permission != UserDataPermission.Public)
-                    continue;
-                if (request.Keys != null && !request.Keys.Contains(pair.Key))
-                    continue;
-                UserDataRecord record = new UserDataRecord();
-                record.Value = pair.Value.Value;
-                record.Permission = pair.Value.Permission;
-                result.Data[pair.Key] = record;
-            }
-            Ok("GetUserData", account.PlayFabId, result, resultCallback);
+            Dictionary<string, UserDataRecord> data = new Dictionary<string, UserDataRecord>();
+            if (account != null)
+                foreach (KeyValuePair<string, UserDataRecord> record in account.Data)
+                    if ((account == current || record.Value.Permission == UserDataPermission.Public) && (request.Keys == null || request.Keys.Contains(record.Key)))
+                        data[record.Key] = new UserDataRecord { Value = record.Value.Value, Permission = record.Value.Permission };
+            Answer("GetUserData", Error(account), () => resultCallback(new GetUserDataResult { Data = data }), errorCallback);
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (current == null)
-            {
-                Fail("UpdateUserData", NotLoggedIn, errorCallback);
-                return;
-            }
-            foreach (KeyValuePair<string, string> pair in request.Data)
-            {
-                UserDataRecord record = new UserDataRecord();
-                record.Value = pair.Value;
-                record.Permission = request.Permission ?? UserDataPermission.Private;
-                current.Data[pair.Key] = record;
-            }
-            Ok("UpdateUserData", current.PlayFabId, new UpdateUserDataResult(), resultCallback);
+            if (current != null)
+                foreach (KeyValuePair<string, string> item in request.Data)
+                    current.Data[item.Key] = new UserDataRecord { Value = item.Value, Permission = request.Permission ?? UserDataPermission.Private };
+            Answer("UpdateUserData", Error(current), () => resultCallback(new UpdateUserDataResult()), errorCallback);
         }
 
         public static void UpdateUserTitleDisplayName(UpdateUserTitleDisplayNameRequest request, Action<UpdateUserTitleDisplayNameResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (current == null)
-            {
-                Fail("UpdateUserTitleDisplayName", NotLoggedIn, errorCallback);
-                return;
-            }
-            if (string.IsNullOrEmpty(request.DisplayName))
-            {
-                Fail("UpdateUserTitleDisplayName", "DisplayName is empty", errorCallback);
-                return;
-            }
-            current.DisplayName = request.DisplayName;
-            UpdateUserTitleDisplayNameResult result = new UpdateUserTitleDisplayNameResult();
-            result.DisplayName = request.DisplayName;
-            Ok("UpdateUserTitleDisplayName", request.DisplayName, result, resultCallback);
+            string error = Error(current) ?? (string.IsNullOrEmpty(request.DisplayName) ? "Invalid display name" : null);
+            if (error == null)
+                current.DisplayName = request.DisplayName;
+            Answer("UpdateUserTitleDisplayName", error, () => resultCallback(new UpdateUserTitleDisplayNameResult { DisplayName = request.DisplayName }), errorCallback);
         }
 
         public static void GetAccountInfo(GetAccountInfoRequest request, Action<GetAccountInfoResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            if (current == null)
-            {
-                Fail("GetAccountInfo", NotLoggedIn, errorCallback);
-                return;
-            }
             Account account = Find(request.PlayFabId);
-            if (account == null)
+            Answer("GetAccountInfo", Error(account), () => resultCallback(new GetAccountInfoResult
             {
-                Fail("GetAccountInfo", "Account not found", errorCallback);
-                return;
-            }
-            UserAccountInfo info = new UserAccountInfo();
-            info.PlayFabId = account.PlayFabId;
-            info.TitleInfo = new UserTitleInfo();
-            info.TitleInfo.DisplayName = account.DisplayName;
-            if (account.FacebookId != null)
-            {
-                info.FacebookInfo = new UserFacebookInfo();
-                info.FacebookInfo.FacebookId = account.FacebookId;
-            }
-            GetAccountInfoResult result = new GetAccountInfoResult();
-            result.AccountInfo = info;
-            Ok("GetAccountInfo", account.PlayFabId, result, resultCallback);
+                AccountInfo = new UserAccountInfo { PlayFabId = account.PlayFabId, TitleInfo = new UserTitleInfo { DisplayName = account.DisplayName } }
+            }), errorCallback);
         }
 
-        // Null or empty id means the current player.
+        /// <summary>No id: the player logged in.</summary>
         static Account Find(string playFabId)
         {
-            if (string.IsNullOrEmpty(playFabId))
-                return current;
-            return accounts.Find(a => a.PlayFabId == playFabId);
+            return current == null || string.IsNullOrEmpty(playFabId) ? current : accounts.Find(a => a.PlayFabId == playFabId);
         }
 
-        static string NewHex(int bytes)
+        static string Error(Account account)
         {
-            byte[] buffer = new byte[bytes];
-            random.NextBytes(buffer);
-            return Convert.ToHexString(buffer);
+            return current == null ? NOT_LOGGED_IN : account == null ? "Account not found" : null;
         }
 
-        static void Ok<T>(string api, string note, T result, Action<T> callback)
+        static void Answer(string api, string error, Action answer, Action<PlayFabError> errorCallback)
         {
-            Debug.Log("PlayFab " + api + " ok " + note);
+            Debug.Log("PlayFab " + api + (error == null ? " ok" : " error: " + error));
             Later.Run(() =>
             {
-                if (callback != null)
-                    callback(result);
-            });
-        }
-
-        static void Fail(string api, string message, Action<PlayFabError> callback)
-        {
-            Debug.Log("PlayFab " + api + " error: " + message);
-            PlayFabError error = new PlayFabError();
-            error.ErrorMessage = message;
-            Later.Run(() =>
-            {
-                if (callback != null)
-                    callback(error);
+                if (error == null)
+                    answer();
+                else
+                    errorCallback(new PlayFabError { ErrorMessage = error });
             });
         }
     }
