@@ -317,7 +317,7 @@ public class GameManager : MonoBehaviour
         toggleCardsButtonReady = true;
         toggleCardsPosition = false;
 
-        standingScreenIsVisible = false;
+        standingScreenIsVisible = true;
         standingScreenReady = true;
 
         canUpdateWildCards = true;

@@ -38,6 +38,32 @@ public abstract class GameTest : IDisposable
 
     protected string Output { get { return output.ToString(); } }
 
+    /// <summary>Buys the cards and waits for play to start.</summary>
+    protected void StartRound(int cards)
+    {
+        Do("wait 2", "GameManager.SelectNumberOfCards " + cards, "wait 14");
+        Assert.Equal(InGameState.GameScene, manager.currentGameState);
+    }
+
+    /// <summary>Taps every drawn number on the cards, as a player following the balls does.</summary>
+    protected void DaubDrawnNumbers()
+    {
+        foreach (Card card in manager.cards)
+            for (int i = 0; i < 25; i++)
+                if (!card.daubed[i] && manager.spawnedBalls[card.numbers[i] - 1])
+                    Do(card.name + ".TapCell " + i);
+    }
+
+    /// <summary>Plays along until the result screen shows.</summary>
+    protected void PlayToTheEnd()
+    {
+        for (int second = 0; second < 300 && manager.currentGameState != InGameState.ResultScreen; second++)
+        {
+            Do("wait 1");
+            DaubDrawnNumbers();
+        }
+    }
+
     protected static GameManager manager { get { return GameManager.instance; } }
 
     public void Dispose()
