@@ -332,7 +332,7 @@ public static class Host
         }
         if (text != "")
             lines.Add(new string(' ', depth * 2) + t.name + ": " + text.Trim());
-        else if (new[] { "Menu", "Screen", "Panel", "Button", "canvas" }.Any(t.name.EndsWith))
+        else if (new[] { "Menu", "Screen", "Panel", "Button", "canvas", "Store", "Tab" }.Any(t.name.EndsWith))
             lines.Add(new string(' ', depth * 2) + t.name);
         foreach (Transform child in t)
             Describe(child, depth + 1, lines);
