@@ -114,15 +114,14 @@ namespace UnityEngine
 
         static string Get(string key)
         {
-            if (values == null)
+            if (file != Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"))
                 Load();
             return values.TryGetValue(key, out string v) ? v : null;
         }
 
         static void Set(string key, string value)
         {
-            if (values == null)
-                Load();
+            Get(key);
             values[key] = value;
             File.WriteAllText(file, JsonSerializer.Serialize(values));
         }
