@@ -69,6 +69,8 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Console.SetOut(console);
+        if (Directory.Exists(dataPath))
+            Directory.Delete(dataPath, true);
         Assert.Empty(Engine.exceptions);
     }
 }

@@ -15,6 +15,7 @@ namespace NiobiumStudios
         void Awake()
         {
             instance = this;
+            DontDestroyOnLoad(gameObject);
         }
 
         public void Init()
