@@ -157,10 +157,6 @@ public static class Host
         Layout(gm.cardTwoTabPositions, 2, 0.8f, false);
         Layout(gm.cardThreeTabPositions, 3, 0.6f, false);
         Layout(gm.cardFourTabPositions, 4, 0.6f, false);
-        Layout(gm.cardOnePositions, 1, 1f, false);
-        Layout(gm.cardTwoPositions, 2, 0.8f, false);
-        Layout(gm.cardThreePositions, 3, 0.6f, false);
-        Layout(gm.cardFourPositions, 4, 0.6f, false);
         // The panels' own children, and the panels that the scene starts with hidden.
         Parent(gm.topPanel, gm.xpLabel, gm.xpProgressBar, gm.coinsLabel, gm.creditsLabel, gm.boostersLabel);
         Parent(gm.pauseScreen, gm.pauseScreenButtonsGrid, gm.settingsMusicToggleSprite, gm.settingsFxToggleSprite);

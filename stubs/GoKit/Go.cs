@@ -1,5 +1,6 @@
 // Stand-in for GoKit (tweening): tweens of public properties found by name, advanced each frame of the
-// engine loop by a hidden updater, ending exactly on their target values.
+// engine loop by a hidden updater, ending exactly on their target values. Only absolute tweens (the
+// game never asks for relative ones).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -37,7 +38,6 @@ namespace GoKit
     public class GoTweenConfig
     {
         internal readonly List<KeyValuePair<string, object>> properties = new List<KeyValuePair<string, object>>();
-        internal readonly List<bool> relative = new List<bool>();
 
         public GoTweenConfig intProp(string propertyName, int endValue, bool isRelative = false) { return Add(propertyName, endValue, isRelative); }
         public GoTweenConfig floatProp(string propertyName, float endValue, bool isRelative = false) { return Add(propertyName, endValue, isRelative); }
@@ -46,7 +46,6 @@ namespace GoKit
         GoTweenConfig Add(string name, object end, bool isRelative)
         {
             properties.Add(new KeyValuePair<string, object>(name, end));
-            relative.Add(isRelative);
             return this;
         }
     }
@@ -78,7 +77,7 @@ namespace GoKit
             {
                 props[i] = target.GetType().GetProperty(config.properties[i].Key, BindingFlags.Instance | BindingFlags.Public);
                 from[i] = props[i].GetValue(target);
-                to[i] = config.relative[i] ? Add(from[i], config.properties[i].Value) : config.properties[i].Value;
+                to[i] = config.properties[i].Value;
             }
         }
 
@@ -96,13 +95,6 @@ namespace GoKit
                 return false;
             onComplete?.Invoke(this);
             return true;
-        }
-
-        static object Add(object a, object b)
-        {
-            if (a is int ia) return ia + (int)b;
-            if (a is float fa) return fa + (float)b;
-            return (Vector3)a + (Vector3)b;
         }
 
         static object Lerp(object a, object b, float t)

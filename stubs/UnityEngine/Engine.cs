@@ -191,10 +191,7 @@ namespace UnityEngine
                 return null;
             try
             {
-                object result = m.Invoke(b, args);
-                if (result is IEnumerator routine)
-                    StartCoroutine(b, routine);
-                return result;
+                return m.Invoke(b, args);
             }
             catch (TargetInvocationException e)
             {
@@ -244,8 +241,7 @@ namespace UnityEngine
                     continue;
                 }
                 bool waiting = co.resumeAt > now + 1e-6
-                    || (co.waitFor is CustomYieldInstruction y && y.keepWaiting)
-                    || (co.waitFor is Coroutine c && !c.done);
+                    || (co.waitFor is CustomYieldInstruction y && y.keepWaiting);
                 if (waiting)
                     continue;
                 Advance(co);
@@ -278,7 +274,7 @@ namespace UnityEngine
                 object current = top.Current;
                 if (current is WaitForSeconds w)
                     co.resumeAt = now + w.seconds;
-                else if (current is CustomYieldInstruction || current is Coroutine)
+                else if (current is CustomYieldInstruction)
                     co.waitFor = current;
                 else if (current is IEnumerator nested)
                 {

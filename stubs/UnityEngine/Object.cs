@@ -39,8 +39,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            if (original is Component c)
-                return (T)(Object)Engine.Clone(c.gameObject).components[c.gameObject.components.IndexOf(c)];
             return (T)(Object)Engine.Clone((GameObject)(Object)original);
         }
 
@@ -117,14 +115,6 @@ namespace UnityEngine
             return found.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            T t = GetComponent<T>();
-            for (int i = 0; t == null && i < transform.childCount; i++)
-                t = transform.GetChild(i).gameObject.GetComponentInChildren<T>();
-            return t;
-        }
-
         /// <summary>Calls the method of that name, private ones too, on every behaviour of this object.</summary>
         public void SendMessage(string methodName, object value = null)
         {
@@ -146,7 +136,6 @@ namespace UnityEngine
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-        public void SendMessage(string methodName, object value = null) { gameObject.SendMessage(methodName, value); }
     }
 
     public class Transform : Component, IEnumerable
@@ -205,7 +194,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.invokes.Add(new Engine.Invocation(this, methodName, Engine.now + time, repeatRate)); }
         public void CancelInvoke() { Engine.invokes.RemoveAll(i => i.target == this); }
         public void CancelInvoke(string methodName) { Engine.invokes.RemoveAll(i => i.target == this && i.method == methodName); }
-        public bool IsInvoking(string methodName) { return Engine.invokes.Exists(i => i.target == this && i.method == methodName); }
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopAllCoroutines() { Engine.coroutines.RemoveAll(c => c.owner == this); }
         public static void print(object message) { Debug.Log(message); }
