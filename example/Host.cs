@@ -260,11 +260,11 @@ public static class Host
     public static void Tap(string target, params string[] args)
     {
         int dot = target.LastIndexOf('.');
-        GameObject go = GameObject.Find(target.Substring(0, dot));
+        GameObject go = dot < 0 ? null : GameObject.Find(target.Substring(0, dot));
         string methodName = target.Substring(dot + 1);
         if (go == null)
         {
-            Console.WriteLine("No active object named " + target.Substring(0, dot));
+            Console.WriteLine(dot < 0 ? "Unknown command " + target : "No active object named " + target.Substring(0, dot));
             return;
         }
         foreach (MonoBehaviour b in go.GetComponents<MonoBehaviour>())
