@@ -146,6 +146,10 @@ public class PhotonManager : MonoBehaviour
         photonView.RPC("PlayerCardSelected", PhotonTargets.Others, player.ID, selectedCardsCount, playFabID);
     }
 
+    /// <summary>
+    /// Another client's player gets a standings row; AI is the game's only type for a player not on
+    /// this device, and with no card data it deals no cards here.
+    /// </summary>
     [PunRPC]
     void PlayerCardSelected(int playerID, int selectedCardsCount, string playFabID)
     {
