@@ -1840,14 +1840,14 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Offline play settles the win here. Online play waits for the room broadcast, which is
-    /// expected to come back through ReportWin.
+    /// Offline play reports the win to ReportWin here. Online play waits for the room broadcast,
+    /// which is expected to come back through ReportWin.
     /// </summary>
     public void PlayerReportWin()
     {
         if (!onlineMultiplayerEnabled)
         {
-            ProcessLocalWinner(didBingo: true);
+            ReportWin(localPlayer);
         }
         else
         {
@@ -1990,11 +1990,11 @@ public class GameManager : MonoBehaviour
     #region StoreScreen -------------------------------------------------------------------------
 
     /// <summary>
-    /// The store always returns to GameScene when closed, wherever it was opened from.
+    /// The store returns to the state it was opened from when closed.
     /// </summary>
     public void OpenStore(int index)
     {
-        prevGameState = InGameState.GameScene;
+        prevGameState = currentGameState;
         currentGameState = InGameState.StoreScreen;
         uiStore.gameObject.SetActive(true);
         switch (index)

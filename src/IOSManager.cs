@@ -52,6 +52,7 @@ public class IOSManager : MonoBehaviour {
 	}
 
 	private void ShowRateUs(string appID){
+		if (Game.currentPlantform != CurrentPlantform.Ios) return;
 		ShowDialogWithYesNoButton("Rate us", "Enjoying the game? Please take a moment to rate us.", "Rate now", "Later", (rateNow) => {
 			if (rateNow) {
 				PreferenceManager.didRate = true;
@@ -70,6 +71,7 @@ public class IOSManager : MonoBehaviour {
 		UnityEngine.iOS.NotificationServices.ScheduleLocalNotification(notification);
 	}
 	private void ResetNotifications(){
+		if (Game.currentPlantform != CurrentPlantform.Ios) return;
 		Debug.Log("iOS " + GetiOSVersion() + ": scheduling the reminder");
 		UnityEngine.iOS.NotificationServices.CancelAllLocalNotifications();
 		SetLocalNotification();

@@ -35,6 +35,19 @@ public class IOSTests : GameTest
     }
 
     [Fact]
+    public void OnAnotherPlatformTheLaunchIsCountedButNoIOSPromptOrReminderComes()
+    {
+        NotificationServices.CancelAllLocalNotifications();
+        for (int launch = 1; launch <= 8; launch++)
+            Launch();
+        Do("wait 6");
+        Assert.Contains("please take a moment to Rate us", Output);
+        Assert.DoesNotContain("[Dialog] Rate us", Output);
+        Assert.Empty(NotificationServices.scheduledLocalNotifications);
+        Assert.DoesNotContain("scheduling the reminder", Output);
+    }
+
+    [Fact]
     public void TheDialogsAnswerTheirCallbacks()
     {
         Launch(platform: RuntimePlatform.IPhonePlayer);

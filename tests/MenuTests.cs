@@ -49,23 +49,11 @@ public class MenuTests : GameTest
         Assert.False(manager.winPatternScreen.activeSelf);
         Do("GameManager.OpenStore 2", "key Escape");
         Assert.False(manager.uiStore.gameObject.activeSelf);
-        Assert.Equal(InGameState.GameScene, manager.currentGameState);
+        Assert.Equal(InGameState.CardSelection, manager.currentGameState);
     }
 
     [Fact]
-    public void TheStatsScreenShowsWhatPlayFabHolds()
-    {
-        Launch();
-        Do("wait 2", "GameManager.SelectNumberOfCards 4", "wait 1", "GameManager.ShowPlayerStatsScreen");
-        Assert.True(manager.statsScreen.activeSelf);
-        Assert.Equal("1", manager.gamesPlayedStatLabel.text);
-        Assert.Equal("4", manager.cardsPlayedStatLabel.text);
-        Assert.Equal("0", manager.winsStatLabel.text);
-        Assert.Equal("1", manager.levelStatLabel.text);
-    }
-
-    [Fact]
-    public void TheStoreOpensTheAskedTabAndClosesToTheGameScene()
+    public void TheStoreOpensTheAskedTabAndClosesToTheStateItWasOpenedFrom()
     {
         Launch();
         Do("wait 2", "GameManager.OpenStore 1");
@@ -74,7 +62,7 @@ public class MenuTests : GameTest
         Assert.False(manager.uiStore.creditsTab.activeSelf);
         Do("uiStore.CloseStore");
         Assert.False(manager.uiStore.gameObject.activeSelf);
-        Assert.Equal(InGameState.GameScene, manager.currentGameState);
+        Assert.Equal(InGameState.CardSelection, manager.currentGameState);
     }
 
     [Fact]

@@ -121,6 +121,7 @@ public class RoundTests : GameTest
         PlayToTheEnd();
         Assert.True(manager.uiGameOverScreen.gameObject.activeSelf);
         Assert.Equal("BINGO! YOU WON", manager.uiGameOverScreen.resultLabel.text);
+        Assert.Equal("#" + (manager.winners.IndexOf(manager.localPlayer) + 1), manager.localPlayer.rankLabel.text);
         Assert.Equal(1, PlayFabManager.instance.wins);
         Assert.Equal(100, PlayFabManager.instance.playerXP);
         Assert.Equal(600, CurrencyManager.instance.Coins);
