@@ -37,8 +37,8 @@ public static class Host
 
         Manager<FacebookManager>(m =>
         {
-            m.gameName = "Bingo Party";
-            m.facebookAppURL = "https://fb.me/bingo-party";
+            m.gameName = "Bingo";
+            m.facebookAppURL = "https://fb.me/bingo-game";
             m.appAccessToken = "local-app-token";
         });
         Manager<IOSManager>(m =>

@@ -129,7 +129,7 @@ public class FacebookManager : MonoBehaviour
 			int indexID = fullURI.Query.IndexOf ("request_ids");
 			if(indexID!=-1){
 				Debug.Log("First Index: " +indexID);
-				string queryString = fullURI.Query;
+				string queryString = fullURI.Query.TrimStart('?');
 				string requestValue = string.Empty;
 				string[] REQIDS = new string[0];
 				string[] arr = queryString.Split (new string[] { @"&" }, StringSplitOptions.None);
@@ -298,8 +298,7 @@ public class FacebookManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Appends to invitableFriendsList without clearing it, so each call adds another page of up to
-	/// 12 entries.
+	/// Lists up to 12 friends anew, none of them ticked yet.
 	/// </summary>
 	private void GetInvitableFriendsCallback(IGraphResult result) {
 		Debug.Log ("GetInvitableFriendsCallback");
@@ -311,6 +310,8 @@ public class FacebookManager : MonoBehaviour
 		var deserializedData = JSON.Parse(result.RawResult);
 
 		var friends = deserializedData["data"].AsArray;
+		invitableFriendsList.Clear();
+		friendsToInvite.Clear();
 
 		for (var i = 0; i < friends.Count; i++)
 		{
@@ -426,19 +427,25 @@ public class FacebookManager : MonoBehaviour
 				ShareScreenShot (screenShot); 
 
 			} else if (Game.currentPlantform == CurrentPlantform.Ios) {
-				// CaptureScreenshot writes the file asynchronously, so reading it right after can
-				// fail or pick up an older file.
-				ScreenCapture.CaptureScreenshot ("Screenshot.png");
-				string path = Path.Combine (Application.persistentDataPath, "Screenshot.png");
-				byte[] bytes= File.ReadAllBytes(path);
-				Texture2D screenShot = new Texture2D (Screen.width, Screen.height, TextureFormat.RGB24, false);
-				screenShot.LoadImage(bytes);
-				ShareScreenShot (screenShot);
+				StartCoroutine (ShareCapturedScreenshot ());
 			}
 		} else {
 			var errString = JSON.Parse(result.Error);
 			Debug.Log ("LogInWithPublishPermissionsCallback Error " + errString.ToString());
 		}
+	}
+
+	private IEnumerator ShareCapturedScreenshot(){
+		string path = Path.Combine (Application.persistentDataPath, "Screenshot.png");
+		File.Delete (path);
+		ScreenCapture.CaptureScreenshot ("Screenshot.png");
+		while (!File.Exists (path)) {
+			yield return null;
+		}
+		byte[] bytes= File.ReadAllBytes(path);
+		Texture2D screenShot = new Texture2D (Screen.width, Screen.height, TextureFormat.RGB24, false);
+		screenShot.LoadImage(bytes);
+		ShareScreenShot (screenShot);
 	}
 		
 	private void ShareScreenShot(Texture2D screenShot){

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using UnityEngine;
@@ -20,6 +22,13 @@ public class FacebookTests : GameTest
         Assert.Contains("invitationCallback {\"id\":\"5552_100001\"", Output);
         Assert.DoesNotContain("5551_100001", Output);
         Assert.Equal(0, FacebookManager.instance.profilePic.width);
+
+        string graph = Path.Combine(dataPath, "graph.json");
+        File.WriteAllText(graph, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Facebook", "graph.json")).Replace("5551%2C5552%2C", ""));
+        Environment.SetEnvironmentVariable("FB_GRAPH", graph);
+        LaunchOnFacebook();
+        Assert.Contains("invitationCallback {\"id\":\"5553_100001\"", Output.Substring(Output.LastIndexOf("REQIDS")));
+        Assert.DoesNotContain("does not exist", Output);
     }
 
     [Fact]
@@ -33,11 +42,14 @@ public class FacebookTests : GameTest
         Do("FacebookManager.InviteNow");
         Assert.Contains("Select at least one friend", Output);
         Do("DialogBox.Yes", "uiInvitePanel.SelectFriend 0", "uiInvitePanel.SelectFriend 2", "FacebookManager.InviteNow", "wait 1", "DialogBox.Yes", "wait 1");
-        Assert.Contains("REQUEST Come Play Bingo Party with me to: inv-1,inv-3", FB.posts);
+        Assert.Contains("REQUEST Come Play Bingo with me to: inv-1,inv-3", FB.posts);
         Assert.Equal(6, CurrencyManager.instance.Credits);
         Assert.False(manager.uiInvitePanel.gameObject.activeSelf);
+        Do("FacebookManager.Invite", "wait 1", "uiInvitePanel.SelectFriend 1", "FacebookManager.InviteNow", "wait 1");
+        Assert.Equal(3, manager.uiInvitePanel.grid.transform.childCount);
+        Assert.Equal("REQUEST Come Play Bingo with me to: inv-2", FB.posts.Last());
         Do("FacebookManager.InviteWithFacebookDialog", "wait 1");
-        Assert.Contains("REQUEST Come Play Bingo Party with me to: ", FB.posts);
+        Assert.Contains("REQUEST Come Play Bingo with me to: ", FB.posts);
     }
 
     [Fact]
@@ -45,7 +57,7 @@ public class FacebookTests : GameTest
     {
         LaunchOnFacebook();
         Do("FacebookManager.Share", "wait 1");
-        Assert.Contains("SHARE https://fb.me/bingo-party Bingo Party", FB.posts);
+        Assert.Contains("SHARE https://fb.me/bingo-game Bingo", FB.posts);
         Assert.False(DialogBox.showingDialog);
         Game.giveRewardCredits = true;
         Do("FacebookManager.Share", "wait 1", "DialogBox.Yes", "wait 1");
@@ -58,10 +70,11 @@ public class FacebookTests : GameTest
         Launch();
         Do("wait 2", "FacebookManager.ShareScreenshot", "wait 1");
         Assert.Matches(@"POST me/photos image=ScreenShot.png \(\d+ bytes\) message=Friends Check this new game out", FB.posts.Last());
+        string fromTheScreen = FB.posts.Last();
         Launch(platform: RuntimePlatform.IPhonePlayer);
         Do("wait 2", "FacebookManager.ShareScreenshot", "wait 1");
-        Assert.StartsWith("POST me/photos image=ScreenShot.png", FB.posts.Last());
-        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(dataPath, "Screenshot.png")));
+        Assert.Equal(fromTheScreen, FB.posts.Last());
+        Assert.True(File.Exists(Path.Combine(dataPath, "Screenshot.png")));
     }
 
     [Fact]

@@ -22,6 +22,7 @@ public class StartTests : GameTest
     public void OnlineTheLoadingScreenStaysUntilTheLobby()
     {
         Launch(online: true);
+        Assert.Contains("loadingLabel: Preparing the game...", Host.ScreenText());
         Do("wait 0.9");
         Assert.True(DialogBox.showingLoadingScreen);
         Assert.Equal(InGameState.Init, manager.currentGameState);

@@ -23,11 +23,11 @@ namespace UnityEngine.Advertisements
             isInitialized = true;
         }
 
-        public static bool IsReady(string placementId) { return isInitialized && !isShowing; }
+        public static bool IsReady(string placementId) { return isInitialized; }
 
         public static void Show(string placementId, ShowOptions showOptions = null)
         {
-            if (!IsReady(placementId))
+            if (!IsReady(placementId) || isShowing)
             {
                 showOptions?.resultCallback?.Invoke(ShowResult.Failed);
                 return;

@@ -25,7 +25,7 @@ namespace Facebook.Unity
     public interface IGraphResult : IResult { }
     public interface IAppLinkResult : IResult { string TargetUrl { get; } }
     public interface IAppRequestResult : IResult { IEnumerable<string> To { get; } }
-    public interface IShareResult : IResult { string PostId { get; } }
+    public interface IShareResult : IResult { }
     public interface ILoginResult : IResult { }
 
     public class AccessToken
@@ -65,7 +65,6 @@ namespace Facebook.Unity
         public IDictionary<string, object> ResultDictionary { get; }
         public string TargetUrl { get; set; }
         public IEnumerable<string> To { get; set; }
-        public string PostId { get; set; }
     }
 
     public static class FB
@@ -168,7 +167,7 @@ namespace Facebook.Unity
         {
             string id = (nextId++).ToString();
             Post("SHARE " + contentURL + " " + contentTitle);
-            Answer(callback, new Result("{\"id\":\"" + id + "\"}") { PostId = id });
+            Answer(callback, new Result("{\"id\":\"" + id + "\"}"));
         }
 
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)

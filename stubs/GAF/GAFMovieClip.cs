@@ -1,17 +1,10 @@
-// Stand-in for GAF (Flash animations in Unity): a plain movie clip that records the frame it plays.
+// Stand-in for GAF (Flash animations in Unity): a plain movie clip; nothing is drawn here.
 using UnityEngine;
 
 namespace GAF.Core
 {
     public class GAFMovieClip : MonoBehaviour
     {
-        public uint currentFrame;
-        public bool isPlaying;
-
-        public void gotoAndPlay(uint frameNumber)
-        {
-            currentFrame = frameNumber;
-            isPlaying = true;
-        }
+        public void gotoAndPlay(uint frameNumber) { }
     }
 }

@@ -10,9 +10,8 @@ public class UIPanel : MonoBehaviour
 {
     public int depth;
     public int sortingOrder;
-    public bool dirty;
-    /// <summary>Asks for a redraw; nothing is drawn here, so it only marks the panel.</summary>
-    public void SetDirty() { dirty = true; }
+    /// <summary>Asks for a redraw; nothing is drawn here.</summary>
+    public void SetDirty() { }
 }
 
 public class UIBasicSprite : MonoBehaviour

@@ -5,7 +5,7 @@
 using System;
 using UnityEngine;
 
-public enum PhotonTargets { All, Others, MasterClient, AllBuffered, AllViaServer }
+public enum PhotonTargets { All, Others }
 
 [AttributeUsage(AttributeTargets.Method)]
 public class PunRPC : Attribute { }
@@ -19,8 +19,6 @@ public class Room
 {
     public string Name;
     public bool IsOpen = true;
-    public byte MaxPlayers;
-    public int PlayerCount { get { return 1; } }
 }
 
 public class PhotonPlayer
@@ -32,15 +30,13 @@ public class PhotonPlayer
 
 public class NetworkingPeer
 {
-    public int commandsSent;
-    public bool SendOutgoingCommands() { commandsSent++; return true; }
+    public bool SendOutgoingCommands() { return true; }
 }
 
 public static class PhotonNetwork
 {
     public static bool offlineMode;
     public static bool connected { get; private set; }
-    public static bool insideLobby { get; private set; }
     public static Room room { get; private set; }
     public static PhotonPlayer player { get; private set; } = new PhotonPlayer { ID = 1 };
     public static PhotonPlayer masterClient { get; private set; }
@@ -50,7 +46,7 @@ public static class PhotonNetwork
 
     public static void Reset()
     {
-        offlineMode = connected = insideLobby = false;
+        offlineMode = connected = false;
         room = null;
         masterClient = null;
     }
@@ -74,7 +70,6 @@ public static class PhotonNetwork
 
     public static bool JoinLobby()
     {
-        insideLobby = connected;
         Send(connected ? "OnJoinedLobby" : "OnDisconnectedFromPhoton");
         return connected;
     }
@@ -92,7 +87,7 @@ public static class PhotonNetwork
     {
         if (!connected && !offlineMode)
             return false;
-        room = new Room { Name = roomName ?? Guid.NewGuid().ToString("N"), MaxPlayers = roomOptions.MaxPlayers };
+        room = new Room { Name = roomName ?? Guid.NewGuid().ToString("N"), };
         masterClient = player;
         Send("OnJoinedRoom");
         return true;
@@ -108,7 +103,7 @@ public static class PhotonNetwork
 
     public static void Disconnect()
     {
-        offlineMode = connected = insideLobby = false;
+        offlineMode = connected = false;
         room = null;
         masterClient = null;
         Send("OnDisconnectedFromPhoton");
@@ -125,7 +120,7 @@ public class PhotonView : MonoBehaviour
             Debug.LogError("RPC " + methodName + " outside a room");
             return;
         }
-        if (target == PhotonTargets.Others || (target == PhotonTargets.MasterClient && !PhotonNetwork.isMasterClient))
+        if (target == PhotonTargets.Others)
             return;
         foreach (MonoBehaviour b in gameObject.GetComponents<MonoBehaviour>())
         {

@@ -26,7 +26,7 @@ namespace PlayFab.ClientModels
     public class UpdateUserTitleDisplayNameResult { public string DisplayName; }
     public class GetAccountInfoRequest { public string PlayFabId; }
     public class GetAccountInfoResult { public UserAccountInfo AccountInfo; }
-    public class UserAccountInfo { public string PlayFabId; public UserTitleInfo TitleInfo; }
+    public class UserAccountInfo { public UserTitleInfo TitleInfo; }
     public class UserTitleInfo { public string DisplayName; }
 }
 
@@ -129,7 +129,7 @@ namespace PlayFab
             Account account = Find(request.PlayFabId);
             Answer("GetAccountInfo", Error(account), () => resultCallback(new GetAccountInfoResult
             {
-                AccountInfo = new UserAccountInfo { PlayFabId = account.PlayFabId, TitleInfo = new UserTitleInfo { DisplayName = account.DisplayName } }
+                AccountInfo = new UserAccountInfo { TitleInfo = new UserTitleInfo { DisplayName = account.DisplayName } }
             }), errorCallback);
         }
 

@@ -16,6 +16,7 @@ namespace UnityEngine
         internal static readonly List<Invocation> invokes = new List<Invocation>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly List<KeyValuePair<double, Object>> toDestroy = new List<KeyValuePair<double, Object>>();
+        internal static readonly List<Action> endOfFrame = new List<Action>();
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         internal static int frame;
         internal static double now { get { return frame * (double)frameTime; } }
@@ -49,6 +50,7 @@ namespace UnityEngine
             invokes.Clear();
             coroutines.Clear();
             toDestroy.Clear();
+            endOfFrame.Clear();
             exceptions.Clear();
             sceneToLoad = null;
             frame = 0;
@@ -64,10 +66,22 @@ namespace UnityEngine
                 Step();
         }
 
-        /// <summary>One frame: Start, Update, due invokes, coroutines, then destruction and scene loading.</summary>
+        /// <summary>
+        /// One frame: the scene asked for loads, then Start, Update, due invokes, coroutines, destruction
+        /// and the frame's end; so no frame ends before a new scene's Starts have run.
+        /// </summary>
         public static void Step()
         {
             frame++;
+            if (sceneToLoad != null)
+            {
+                string scene = sceneToLoad;
+                sceneToLoad = null;
+                foreach (GameObject go in objects.ToArray())
+                    if (go.transform.parent == null && !go.keep)
+                        DestroyNow(go);
+                SceneManager.builders[scene]();
+            }
             foreach (MonoBehaviour b in Live())
             {
                 if (!b.started && b.live)
@@ -89,15 +103,9 @@ namespace UnityEngine
                     DestroyNow(d.Value);
                 }
             }
-            if (sceneToLoad != null)
-            {
-                string scene = sceneToLoad;
-                sceneToLoad = null;
-                foreach (GameObject go in objects.ToArray())
-                    if (go.transform.parent == null && !go.keep)
-                        DestroyNow(go);
-                SceneManager.builders[scene]();
-            }
+            foreach (Action action in endOfFrame.ToArray())
+                action();
+            endOfFrame.Clear();
             Input.EndFrame();
         }
 

@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     public static class Time
     {
-        public static float time { get { return (float)Engine.now; } }
         public static float deltaTime { get { return Engine.frameTime; } }
         public static int frameCount { get { return Engine.frame; } }
     }
@@ -59,7 +58,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { Android, IPhonePlayer, WebGLPlayer, LinuxPlayer }
+    public enum RuntimePlatform { Android, IPhonePlayer, WebGLPlayer }
 
     public static class Application
     {
@@ -126,7 +125,6 @@ namespace UnityEngine
             File.WriteAllText(file, JsonSerializer.Serialize(values));
         }
 
-        public static bool HasKey(string key) { return Get(key) != null; }
         public static string GetString(string key, string defaultValue = "") { return Get(key) ?? defaultValue; }
         public static int GetInt(string key, int defaultValue = 0) { return int.TryParse(Get(key), out int v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Set(key, value); }
@@ -183,10 +181,10 @@ namespace UnityEngine
         public float aspect { get { return (float)Screen.width / Screen.height; } }
     }
 
+    /// <summary>Nothing is drawn here: playing shows nothing.</summary>
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
+        public void Play() { }
     }
 
     /// <summary>Silent: it keeps its state and plays nothing.</summary>
@@ -194,9 +192,8 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool mute, loop;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = clip != null; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void PlayOneShot(AudioClip clip) { }
     }
 
