@@ -87,7 +87,7 @@ public static class PhotonNetwork
     {
         if (!connected && !offlineMode)
             return false;
-        room = new Room { Name = roomName ?? Guid.NewGuid().ToString("N"), };
+        room = new Room { Name = roomName ?? Guid.NewGuid().ToString("N") };
         masterClient = player;
         Send("OnJoinedRoom");
         return true;
