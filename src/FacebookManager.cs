@@ -232,9 +232,10 @@ public class FacebookManager : MonoBehaviour
 	/// </summary>
 	private IEnumerator FetchProfilePic(string url)
 	{
-		WWW www = new WWW(url);
-		yield return www;
-		profilePic = www.texture;
+		using (WWW www = new WWW(url)) {
+			yield return www;
+			profilePic = www.texture;
+		}
 	}
 	public void GetInvitableFriends(FacebookDelegate<IGraphResult> callback){
 		FB.API("/me/invitable_friends", Facebook.Unity.HttpMethod.GET, callback);
@@ -417,15 +418,9 @@ public class FacebookManager : MonoBehaviour
 	private void LogInWithPublishPermissionsCallback(ILoginResult result) {
 		Debug.Log ("LogInWithPublishPermissionsCallback " + result.RawResult);
 		if (String.IsNullOrEmpty(result.Error)) {
-			// Android reads the current frame buffer directly; ReadPixels needs the frame to have
-			// finished rendering.
+			// Android reads the frame buffer directly, once the frame has finished rendering.
 			if (Game.currentPlantform == CurrentPlantform.Android) {
-				Texture2D screenShot = new Texture2D (Screen.width, Screen.height, TextureFormat.RGB24, false);
-				// Read the screen contents into the texture
-				screenShot.ReadPixels (new Rect (0f, 0f, (float)Screen.width, (float)Screen.height), 0, 0);
-				screenShot.Apply ();
-				ShareScreenShot (screenShot); 
-
+				StartCoroutine (ShareScreenAtEndOfFrame ());
 			} else if (Game.currentPlantform == CurrentPlantform.Ios) {
 				StartCoroutine (ShareCapturedScreenshot ());
 			}
@@ -433,6 +428,15 @@ public class FacebookManager : MonoBehaviour
 			var errString = JSON.Parse(result.Error);
 			Debug.Log ("LogInWithPublishPermissionsCallback Error " + errString.ToString());
 		}
+	}
+
+	private IEnumerator ShareScreenAtEndOfFrame(){
+		yield return new WaitForEndOfFrame ();
+		Texture2D screenShot = new Texture2D (Screen.width, Screen.height, TextureFormat.RGB24, false);
+		// Read the screen contents into the texture
+		screenShot.ReadPixels (new Rect (0f, 0f, (float)Screen.width, (float)Screen.height), 0, 0);
+		screenShot.Apply ();
+		ShareScreenShot (screenShot); 
 	}
 
 	private IEnumerator ShareCapturedScreenshot(){

@@ -70,6 +70,7 @@ public class FacebookTests : GameTest
         Launch();
         Do("wait 2", "FacebookManager.ShareScreenshot", "wait 1");
         Assert.Matches(@"POST me/photos image=ScreenShot.png \(\d+ bytes\) message=Friends Check this new game out", FB.posts.Last());
+        Assert.DoesNotContain("ReadPixels: the frame is still being drawn", Output);
         string fromTheScreen = FB.posts.Last();
         Launch(platform: RuntimePlatform.IPhonePlayer);
         Do("wait 2", "FacebookManager.ShareScreenshot", "wait 1");

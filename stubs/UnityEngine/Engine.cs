@@ -21,6 +21,7 @@ namespace UnityEngine
         internal static int frame;
         internal static double now { get { return frame * (double)frameTime; } }
         internal static string sceneToLoad;
+        internal static bool frameDrawn;
 
         /// <summary>Exceptions thrown by scripts: Unity logs them and goes on, and so does this loop.</summary>
         public static readonly List<Exception> exceptions = new List<Exception>();
@@ -103,9 +104,12 @@ namespace UnityEngine
                     DestroyNow(d.Value);
                 }
             }
-            foreach (Action action in endOfFrame.ToArray())
-                action();
+            Action[] frameEnd = endOfFrame.ToArray();
             endOfFrame.Clear();
+            frameDrawn = true;
+            foreach (Action action in frameEnd)
+                action();
+            frameDrawn = false;
             Input.EndFrame();
         }
 
@@ -248,7 +252,7 @@ namespace UnityEngine
                     coroutines.Remove(co);
                     continue;
                 }
-                bool waiting = co.resumeAt > now + 1e-6
+                bool waiting = co.resumeAt > now + 1e-6 || co.waitFor is WaitForEndOfFrame
                     || (co.waitFor is CustomYieldInstruction y && y.keepWaiting);
                 if (waiting)
                     continue;
@@ -284,6 +288,18 @@ namespace UnityEngine
                     co.resumeAt = now + w.seconds;
                 else if (current is CustomYieldInstruction)
                     co.waitFor = current;
+                else if (current is WaitForEndOfFrame)
+                {
+                    co.waitFor = current;
+                    endOfFrame.Add(() =>
+                    {
+                        if (!coroutines.Contains(co))
+                            return;
+                        Advance(co);
+                        if (co.done)
+                            coroutines.Remove(co);
+                    });
+                }
                 else if (current is IEnumerator nested)
                 {
                     co.stack.Push(nested);

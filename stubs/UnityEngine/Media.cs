@@ -22,9 +22,14 @@ namespace UnityEngine
             pixels = new byte[width * height * 3];
         }
 
-        /// <summary>The screen is blank here: the region read is black.</summary>
+        /// <summary>
+        /// The screen is blank here: the region read is black. As in Unity, reading before the frame
+        /// has been drawn is an error.
+        /// </summary>
         public void ReadPixels(Rect source, int destX, int destY)
         {
+            if (!Engine.frameDrawn)
+                Debug.LogError("ReadPixels: the frame is still being drawn; read it after WaitForEndOfFrame");
             for (int y = destY; y < Math.Min(height, destY + (int)source.height); y++)
                 Array.Clear(pixels, (y * width + destX) * 3, Math.Max(0, Math.Min(width - destX, (int)source.width)) * 3);
         }
@@ -71,7 +76,7 @@ namespace UnityEngine
     }
 
     /// <summary>No network here: every fetch ends at once with an error and an empty texture.</summary>
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         public WWW(string url)
         {
@@ -81,6 +86,8 @@ namespace UnityEngine
         public override bool keepWaiting { get { return false; } }
         public string error { get { return "Cannot resolve destination host (no network here)"; } }
         public Texture2D texture { get { return new Texture2D(0, 0); } }
+        /// <summary>Releases the download in Unity; nothing is held here.</summary>
+        public void Dispose() { }
 
         public static string UnEscapeURL(string s) { return WebUtility.UrlDecode(s); }
     }

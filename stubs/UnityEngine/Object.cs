@@ -215,6 +215,9 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
+    /// <summary>Resumes the coroutine once the frame has been drawn.</summary>
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
